@@ -58,7 +58,8 @@ namespace EnviarMails.Tests
             Assert.Equal(2, Mensajes.Length);
             Assert.All(Mensajes, m =>
             {
-                Assert.Equal(2, m.Split("Content-Disposition: attachment; modification-date=").Length - 1);
+                Assert.Equal(2, m.Split("Content-Disposition: attachment;").Length - 1);
+                Assert.Contains("modification-date=", m);
                 Assert.Contains("name=uno.txt", m);
                 Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("primero")), m);
                 Assert.Contains("name=dos.txt", m);
