@@ -26,7 +26,7 @@ namespace EnviarMails
         public static bool EnviarMail(string From, string To, string Subject, string Body, string stmpClient, string PassWord, string Host, string Ficheros,bool importante)
         {
             bool EnvioCorrecto = false;
-            MailMessage NuevoMsj = new MailMessage();
+            using MailMessage NuevoMsj = new MailMessage();
             // Empty entries are dropped, so "a@x,,b@y" gives two recipients; spaces around names
             // are not trimmed.
             string[] MailsDestino = To.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
@@ -40,7 +40,8 @@ namespace EnviarMails
                     // earlier recipients and attachments from piling up.
                     NuevoMsj.To.Clear();
                     // Attachments are created again on every pass, so each file is opened once per
-                    // recipient.
+                    // recipient; the previous ones are disposed first, which closes their files.
+                    foreach (Attachment Adjunto in NuevoMsj.Attachments) { Adjunto.Dispose(); }
                     NuevoMsj.Attachments.Clear();
 
                     //Asigno los datos(From,To,Subject,Body)
@@ -53,7 +54,7 @@ namespace EnviarMails
                     if (importante){NuevoMsj.Priority = MailPriority.High;}
 
                     //Realizo la configuracion de las credenciales
-                    SmtpClient smtpClient = new SmtpClient(stmpClient.ToString());
+                    using SmtpClient smtpClient = new SmtpClient(stmpClient.ToString());
                     // The sender address doubles as the login name.
                     smtpClient.Credentials = new NetworkCredential(From.ToString(), PassWord.ToString());
                     // Port 587 with EnableSsl uses STARTTLS; the Host argument is never used, only

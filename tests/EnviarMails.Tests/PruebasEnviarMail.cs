@@ -54,6 +54,8 @@ namespace EnviarMails.Tests
             File.WriteAllText(Uno, "primero");
             File.WriteAllText(Dos, "segundo");
             Assert.True(Enviar("a@x.org,b@y.org", Ficheros: Uno + "," + Dos, importante: true));
+            // Los ficheros quedan cerrados: nadie los tiene abiertos tras el envio.
+            File.Open(Uno, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             string[] Mensajes = Recibidos();
             Assert.Equal(2, Mensajes.Length);
             Assert.All(Mensajes, m =>
@@ -72,7 +74,10 @@ namespace EnviarMails.Tests
         [Fact]
         public void UnEnvioFallidoDaFalse()
         {
-            Assert.False(Enviar("a@x.org", PassWord: "mala"));
+            string Uno = Path.Combine(Carpeta, "uno.txt");
+            File.WriteAllText(Uno, "primero");
+            Assert.False(Enviar("a@x.org", PassWord: "mala", Ficheros: Uno));
+            File.Open(Uno, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             Assert.False(Enviar("a@x.org", Ficheros: Path.Combine(Carpeta, "no-existe.txt")));
             Assert.False(Enviar(","));
             Assert.Empty(Recibidos());
