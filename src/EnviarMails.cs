@@ -45,7 +45,7 @@ namespace EnviarMails
                     NuevoMsj.Attachments.Clear();
 
                     //Asigno los datos(From,To,Subject,Body)
-                    NuevoMsj.From =  new MailAddress(From.ToString());
+                    NuevoMsj.From =  new MailAddress(From);
                     NuevoMsj.To.Add(strmail);
                     NuevoMsj.Subject = Subject.ToString();
                     NuevoMsj.Body = Body.ToString();
@@ -54,16 +54,16 @@ namespace EnviarMails
                     if (importante){NuevoMsj.Priority = MailPriority.High;}
 
                     //Realizo la configuracion de las credenciales
-                    using SmtpClient smtpClient = new SmtpClient(stmpClient.ToString());
+                    using SmtpClient smtpClient = new SmtpClient(stmpClient);
                     // The sender address doubles as the login name.
-                    smtpClient.Credentials = new NetworkCredential(From.ToString(), PassWord.ToString());
+                    smtpClient.Credentials = new NetworkCredential(From, PassWord.ToString());
                     // Port 587 with EnableSsl uses STARTTLS; the Host argument is never used, only
                     // stmpClient names the server.
                     smtpClient.Port = 587;
                     smtpClient.EnableSsl = true;
 
                     //si es que hay ficheros los añado al mensaje
-                    if(Ficheros.ToString().Length > 0)
+                    if(Ficheros.Length > 0)
                     {
 
                         string[] LstFichAAdjuntar = Ficheros.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
@@ -72,15 +72,15 @@ namespace EnviarMails
                         foreach (string Fich in LstFichAAdjuntar)
                         {
                             //Creamos el adjunto a partir del fichero
-                            Attachment MailFich = new Attachment(Fich.ToString());
+                            Attachment MailFich = new Attachment(Fich);
 
                             //Con ContentDisposition asignamos las fechas de creacion, ultima escritura y ultimo acceso de los ficheros
                             ContentDisposition CargaFicheros = MailFich.ContentDisposition;
                             // The file dates are copied into the attachment headers so the
                             // receiver sees the original times.
-                            CargaFicheros.CreationDate = System.IO.File.GetCreationTime(Fich.ToString());
-                            CargaFicheros.ModificationDate = System.IO.File.GetLastWriteTime(Fich.ToString());
-                            CargaFicheros.ReadDate = System.IO.File.GetLastAccessTime(Fich.ToString());
+                            CargaFicheros.CreationDate = System.IO.File.GetCreationTime(Fich);
+                            CargaFicheros.ModificationDate = System.IO.File.GetLastWriteTime(Fich);
+                            CargaFicheros.ReadDate = System.IO.File.GetLastAccessTime(Fich);
 
                             //Añadimos el fichero adjunto al mensaje
                             NuevoMsj.Attachments.Add(MailFich);
