@@ -78,9 +78,9 @@ namespace EnviarMails
                             ContentDisposition CargaFicheros = MailFich.ContentDisposition;
                             // The file dates are copied into the attachment headers so the
                             // receiver sees the original times.
-                            CargaFicheros.CreationDate = System.IO.File.GetCreationTime(Fich);
-                            CargaFicheros.ModificationDate = System.IO.File.GetLastWriteTime(Fich);
-                            CargaFicheros.ReadDate = System.IO.File.GetLastAccessTime(Fich);
+                            CargaFicheros.CreationDate = File.GetCreationTime(Fich);
+                            CargaFicheros.ModificationDate = File.GetLastWriteTime(Fich);
+                            CargaFicheros.ReadDate = File.GetLastAccessTime(Fich);
 
                             //Añadimos el fichero adjunto al mensaje
                             NuevoMsj.Attachments.Add(MailFich);
